@@ -93,7 +93,7 @@ namespace Qualero.LineGene.Communications
 
 		private void DoBeginAcceptTcpClient()
 		{
-			this._listener.BeginAcceptSocket(new AsyncCallback(this.DoAcceptTcpClientCallback), null);
+			this._listener.BeginAcceptTcpClient(new AsyncCallback(this.DoAcceptTcpClientCallback), null);
 		}
 
 		private void DoAcceptTcpClientCallback(IAsyncResult ar)

@@ -1,0 +1,11 @@
+namespace Qualero.LineGene.Models
+{
+	public class UpperServiceInfo
+	{
+		public string HostAddress
+		{
+			get;
+			set;
+		}
+	}
+}

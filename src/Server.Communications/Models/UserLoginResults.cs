@@ -1,0 +1,9 @@
+namespace Qualero.LineGene.Models
+{
+	public enum UserLoginResults
+	{
+		Success,
+		Failed,
+		Exception
+	}
+}

@@ -1,0 +1,11 @@
+namespace Qualero.LineGene.Models
+{
+	public class UserSet
+	{
+		public UserInfo UserInfo
+		{
+			get;
+			set;
+		}
+	}
+}

@@ -1,0 +1,14 @@
+namespace Qualero.LineGene.Services
+{
+	public interface IBackgroundService
+	{
+		bool IsRunning
+		{
+			get;
+		}
+
+		void Start();
+
+		void Stop();
+	}
+}
