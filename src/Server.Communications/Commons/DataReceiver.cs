@@ -16,8 +16,6 @@ namespace Qualero.LineGene.Commons
 
 		private List<Packet> _packets = new List<Packet>();
 
-		private Stream _stream;
-
 		private byte[] _buffer = new byte[4096];
 
 		public event EventHandler PacketReceived;
@@ -30,8 +28,7 @@ namespace Qualero.LineGene.Commons
 
 		public void Start(Stream stream)
 		{
-			this._stream = stream;
-			ThreadPool.QueueUserWorkItem(new WaitCallback(this.DoReceive));
+			ThreadPool.QueueUserWorkItem(new WaitCallback(this.DoReceive), stream);
 		}
 
 		public IEnumerable<Packet> ReadReceivedPackets(Func<Packet, bool> predicate, bool peek)
@@ -51,8 +48,9 @@ namespace Qualero.LineGene.Commons
 		{
 			try
 			{
+				Stream stream = (Stream)state;
 				int count;
-				while ((count = await this._stream.ReadAsync(this._buffer, 0, this._buffer.Length)) > 0)
+				while ((count = await stream.ReadAsync(this._buffer, 0, this._buffer.Length)) > 0)
 				{
 					List<Packet> packets = this._decoder.Decode(this._buffer, count);
 					lock (this._packets)

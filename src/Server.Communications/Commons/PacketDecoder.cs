@@ -25,17 +25,17 @@ namespace Qualero.LineGene.Commons
 			this._buffer.AddRange(data.Take(count));
 			while (this._buffer.Count > this._lengthSize)
 			{
-				long length = 0;
+				int length = 0;
 				for (int i = 0; i < this._lengthSize; i++)
 				{
-					length |= (long)this._buffer[i] << (8 * i);
+					length |= this._buffer[i] << (8 * i);
 				}
 				if (this._buffer.Count < this._lengthSize + 1 + length)
 				{
 					break;
 				}
-				Packet packet = new Packet((char)this._buffer[this._lengthSize], this._buffer.GetRange(this._lengthSize + 1, (int)length).ToArray());
-				this._buffer.RemoveRange(0, this._lengthSize + 1 + (int)length);
+				Packet packet = new Packet((char)this._buffer[this._lengthSize], this._buffer.GetRange(this._lengthSize + 1, length).ToArray());
+				this._buffer.RemoveRange(0, this._lengthSize + 1 + length);
 				this._logger.Info("packet '{0}' received, {1} bytes.", packet.Command, packet.Body.Length);
 				packets.Add(packet);
 			}

@@ -17,7 +17,7 @@ namespace Qualero.LineGene.Commons
 			byte[] data = new byte[this._lengthSize + 1 + packet.Body.Length];
 			for (int i = 0; i < this._lengthSize; i++)
 			{
-				data[i] = (byte)((long)packet.Body.Length >> (8 * i));
+				data[i] = (byte)(packet.Body.Length >> (8 * i));
 			}
 			data[this._lengthSize] = (byte)packet.Command;
 			Array.Copy(packet.Body, 0, data, this._lengthSize + 1, packet.Body.Length);
