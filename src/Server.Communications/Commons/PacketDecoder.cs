@@ -30,12 +30,13 @@ namespace Qualero.LineGene.Commons
 				{
 					length |= this._buffer[i] << (8 * i);
 				}
-				if (this._buffer.Count < this._lengthSize + 1 + length)
+				int frameSize = this._lengthSize + 1 + length;
+				if (this._buffer.Count < frameSize)
 				{
 					break;
 				}
 				Packet packet = new Packet((char)this._buffer[this._lengthSize], this._buffer.GetRange(this._lengthSize + 1, length).ToArray());
-				this._buffer.RemoveRange(0, this._lengthSize + 1 + length);
+				this._buffer.RemoveRange(0, frameSize);
 				this._logger.Info("packet '{0}' received, {1} bytes.", packet.Command, packet.Body.Length);
 				packets.Add(packet);
 			}
