@@ -37,7 +37,7 @@ namespace Qualero.LineGene.Communications
 
 		public void Start()
 		{
-			TcpAcceptor.log.Info("listener starting...", new object[0]);
+			TcpAcceptor.log.Info("listener starting...");
 			lock (this._listenerLock)
 			{
 				if (this._listener != null)
@@ -66,7 +66,7 @@ namespace Qualero.LineGene.Communications
 
 		protected virtual void OnListenerStart()
 		{
-			TcpAcceptor.log.Info("listener started.", new object[0]);
+			TcpAcceptor.log.Info("listener started.");
 			if (this.ListenerStart != null)
 			{
 				this.ListenerStart(this, EventArgs.Empty);
@@ -75,7 +75,7 @@ namespace Qualero.LineGene.Communications
 
 		protected virtual void OnListenerStop()
 		{
-			TcpAcceptor.log.Info("listener stop.", new object[0]);
+			TcpAcceptor.log.Info("listener stop.");
 			if (this.ListenerStop != null)
 			{
 				this.ListenerStop(this, EventArgs.Empty);
@@ -84,7 +84,7 @@ namespace Qualero.LineGene.Communications
 
 		protected virtual void OnConnectionEstablished(TcpClient client)
 		{
-			TcpAcceptor.log.Info("accept client:" + client.Client.RemoteEndPoint.ToString(), new object[0]);
+			TcpAcceptor.log.Info("accept client:" + client.Client.RemoteEndPoint.ToString());
 			if (this.ConnectionEstablished != null)
 			{
 				this.ConnectionEstablished(this, new ConnectionEstablishedEventArgs(client));

@@ -45,7 +45,7 @@ namespace Qualero.LineGene.Commons
 
 		public void Close()
 		{
-			this.GetLogger().Info("close connection:" + this.Client.Client.RemoteEndPoint.ToString(), new object[0]);
+			this.GetLogger().Info("close connection:" + this.Client.Client.RemoteEndPoint.ToString());
 			this.Client.Close();
 		}
 	}

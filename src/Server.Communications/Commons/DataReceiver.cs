@@ -62,7 +62,7 @@ namespace Qualero.LineGene.Commons
 						this.PacketReceived(this, EventArgs.Empty);
 					}
 				}
-				this._logger.Info("connection closed by remote.", new object[0]);
+				this._logger.Info("connection closed by remote.");
 			}
 			catch (Exception ex)
 			{
