@@ -1,7 +1,6 @@
 using System;
 using System.Net.Sockets;
 namespace Qualero.LineGene.Communications
-
 {
 	public class ConnectionEstablishedEventArgs : EventArgs
 	{

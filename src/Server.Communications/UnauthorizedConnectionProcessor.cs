@@ -24,12 +24,12 @@ namespace Qualero.LineGene.Communications
 		{
 			lock (this._conns)
 			{
-				foreach (KeyValuePair<UpperConnection, int> current in (from x in this._conns
+				foreach (KeyValuePair<UpperConnection, int> stale in (from x in this._conns
 				where Environment.TickCount - x.Value > 30000
 				select x).ToList())
 				{
-					this._conns.Remove(current.Key);
-					current.Key.Close();
+					this._conns.Remove(stale.Key);
+					stale.Key.Close();
 				}
 				UpperConnection conn = new UpperConnection(client);
 				this._conns.Add(conn, Environment.TickCount);
@@ -150,8 +150,8 @@ namespace Qualero.LineGene.Communications
 				currentClassLogger.Error(e);
 				try
 				{
-					UserLoginResult obj = new UserLoginResult(UserLoginResults.Exception, null);
-					upperCommunicationArgument.conn.Send(new Packet(upperCommunicationArgument.e.Packet.Command, SerializationHelper.Serialize<UserLoginResult>(obj)));
+					UserLoginResult exceptionResult = new UserLoginResult(UserLoginResults.Exception, null);
+					upperCommunicationArgument.conn.Send(new Packet(upperCommunicationArgument.e.Packet.Command, SerializationHelper.Serialize<UserLoginResult>(exceptionResult)));
 				}
 				catch (Exception e2)
 				{

@@ -4,7 +4,6 @@ using System.Net.Sockets;
 using Qualero.LineGene.Commons;
 using Qualero.LineGene.Commons.Log;
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 
 namespace Qualero.LineGene.Communications
 {
@@ -78,9 +77,9 @@ namespace Qualero.LineGene.Communications
 
 		private void Receiver_PacketReceived(object sender, EventArgs e)
 		{
-			foreach (Packet current in base.Receiver.ReadReceivedPackets((Packet x) => true, false))
+			foreach (Packet packet in base.Receiver.ReadReceivedPackets((Packet x) => true, false))
 			{
-				this.PacketReceived(this, new PacketReceivedEventArgs(current));
+				this.PacketReceived(this, new PacketReceivedEventArgs(packet));
 			}
 		}
 
